@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
 using Newtonsoft.Json;
@@ -123,7 +124,7 @@ namespace VProxyConfigurationTool
                 if (p.PropertyType == typeof(List<WebRTCServerInfo_webrtc_ice_server>))
                     continue;
                 table.Controls.Add(new Label() { Text = p.Name, AutoSize = true, UseMnemonic = false });
-                Control field = p.PropertyType == typeof(int) ? new NumericUpDown() { Maximum = 65535 } : (Control)new TextBox() { Width = 220 };
+                Control field = p.PropertyType == typeof(int) ? new NumericUpDown() { Maximum = IPEndPoint.MaxPort } : (Control)new TextBox() { Width = 220 };
                 field.Name = p.Name;
                 field.Tag = p;
                 table.Controls.Add(field);
